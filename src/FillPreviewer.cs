@@ -1,0 +1,18 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class FillPreviewer : MonoBehaviour
+{
+    [SerializeField] private Image fillImage;
+
+    [Range(0f, 1f)]
+    public float previewFill = 1f;
+
+    void Update()
+    {
+        if (!Application.isPlaying && fillImage != null)
+        {
+            fillImage.fillAmount = previewFill;
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System.Collections;
+using UnityEngine;
+
+public static class MoveUtility
+{
+    /// <summary>
+    /// Transform.position を offset 分移動（線形補間）
+    /// </summary>
+    public static IEnumerator MoveBy(this Transform t, Vector3 offset, float duration)
+    {
+        if (duration <= 0f) { t.Translate(offset, Space.Self); yield break; }
+
+        Vector3 start = t.localPosition;
+        Vector3 goal  = start + offset;
+        float   time  = 0f;
+
+        while (time < duration)
+        {
+            t.localPosition = Vector3.Lerp(start, goal, time / duration);
+            time += Time.deltaTime;
+            yield return null;
+        }
+        t.localPosition = goal;
+    }
+}
