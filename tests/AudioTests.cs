@@ -34,6 +34,20 @@ public class AudioTests
     }
 
     [Fact]
+    public void ThePlayersDeathFadesTheArenasBgmOut()
+    {
+        using var game = new Game("02_Arena");
+        game.Wait(3f);
+        game.Do("call Player PlayerStats.TakeDamage 1000");
+        game.Wait(0.75f);
+        var bgm = Game.Find<Transform>("AudioManager").GetComponentsInChildren<AudioSource>().Single(s => s.isPlaying);
+        Assert.Equal("BGM_Arena", bgm.clip.name);
+        Assert.InRange(bgm.volume, 0.3f, 0.7f);
+        game.Wait(0.8f);
+        Assert.DoesNotContain("BGM_Arena", Plays("AudioManager"));
+    }
+
+    [Fact]
     public void AnAttackSoundsItsSeAndItsDelayedVoiceOnThePlayersControllers()
     {
         using var game = new Game("01_Playeroom", 2);
