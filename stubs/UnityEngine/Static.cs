@@ -43,14 +43,22 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) => mouse[button];
         public static bool GetMouseButtonDown(int button) => mouse[button] && !mouseLastFrame[button];
 
-        // example / テスト用: キーとボタンの押下状態を設定する
+        // example / テスト用: キーとボタンの押下状態を設定する（離せば次の押下はまた Down になる）
         public static void SetKey(KeyCode key, bool down)
         {
             if (down) held.Add(key);
-            else held.Remove(key);
+            else
+            {
+                held.Remove(key);
+                heldLastFrame.Remove(key);
+            }
         }
 
-        public static void SetMouseButton(int button, bool down) => mouse[button] = down;
+        public static void SetMouseButton(int button, bool down)
+        {
+            mouse[button] = down;
+            if (!down) mouseLastFrame[button] = false;
+        }
 
         internal static void EndFrame()
         {
