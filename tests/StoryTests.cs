@@ -25,6 +25,14 @@ public class StoryTests
     }
 
     [Fact]
+    public void TheSceneBgmPlaysThroughTheAudioManager()
+    {
+        using var game = new Game("03_Scene_R");
+        game.Wait(2f);
+        Assert.Contains(AudioManager.Instance.GetComponentsInChildren<AudioSource>(), s => s.isPlaying && s.loop && s.clip.name == "BGM_Scene_R");
+    }
+
+    [Fact]
     public void ALineShowsItsTextVoiceAndTracks()
     {
         using var game = new Game("03_Scene_R");
