@@ -2,7 +2,7 @@
 // 01_Playeroom and the config panel of 03_Scene_R), ConfigPanelManager's settings button and back area (03_Scene_R),
 // and the labelled buttons and back-area panels that the menus are made of.
 using System.Collections.Generic;
-using System.Linq;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using static SceneKit;
@@ -45,8 +45,13 @@ public static class ConfigPanelUi
         settings.SetActive(false);
         var languagePanel = Ui("LanguagePanel", settings.transform, 710f, 190f, 500f, 640f);
         string[] labels = { "日本語", "English", "한국어", "繁體中文", "简体中文" };
-        var buttons = labels.Select((label, i) => Area(((LanguageManager.Language)i).ToString(), languagePanel.transform,
-            760f, 720f - i * 120f, 400f, 90f, label)).ToList();
+        string[] fonts = { "NotoSansJP-Regular SDF", "LiberationSans SDF", "NotoSansKR-Regular SDF", "NotoSansTC-Regular SDF", "NotoSansSC-Regular SDF" };
+        var buttons = new List<GameObject>();
+        for (int i = 0; i < labels.Length; i++)
+        {
+            buttons.Add(Area(((LanguageManager.Language)i).ToString(), languagePanel.transform, 760f, 720f - i * 120f, 400f, 90f, labels[i]));
+            buttons[i].transform.GetChild(0).GetComponent<TMP_Text>().font = Font(fonts[i]);
+        }
 
         var controller = Add<ConfigController>(panel, ("configPanel", panel), ("languageSettingsPanel", settings),
             ("clickArea", clickArea), ("languagePanel", languagePanel), ("languageButtons", buttons),

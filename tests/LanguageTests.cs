@@ -43,6 +43,19 @@ public class LanguageTests
     }
 
     [Fact]
+    public void ALocalizerWaitsForTheManager()
+    {
+        using var game = new Game();
+        var text = new GameObject("Text").AddComponent<TextMeshProUGUI>();
+        text.gameObject.AddComponent<UILocalizer>().translationKey = "menu.title";
+        game.Wait(0.1f);
+        Assert.True(game.Logged("LanguageManager のインスタンスがまだ存在しません"));
+        new GameObject("LanguageManager").AddComponent<LanguageManager>();
+        game.Wait(0.1f);
+        Assert.Equal("メニュー", text.text);
+    }
+
+    [Fact]
     public void TheConfigPanelChangesLanguageAndScreen()
     {
         using var game = new Game("01_Playeroom");
