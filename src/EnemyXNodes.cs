@@ -10,7 +10,7 @@ public class EnemyStateGraph : NodeGraph { }
 public abstract class EnemyStateNode : Node
 {
     [Input] public EnemyStateNode input;
-    public EnemyStateNode output;
+    [Output] public EnemyStateNode output;
 
     public abstract void OnEnter (EnemyAI enemy);
     public abstract void OnUpdate(EnemyAI enemy);
