@@ -77,5 +77,7 @@ public static partial class Scenes
         // ゲージ: エディタでは previewFill を表示
         var gauge = Ui("PeakGauge", canvas, 40f, 980f, 400f, 40f);
         Add<FillPreviewer>(gauge, ("fillImage", gauge.GetComponent<Image>()), ("previewFill", 0.4f));
+
+        ConfigPanelUi.ConfigPanel(canvas);
     }
 }
