@@ -34,17 +34,18 @@ public class AudioTests
     }
 
     [Fact]
-    public void ThePlayersDeathFadesTheArenasBgmOut()
+    public void TheEnemysDeathFadesTheArenasBgmOutBeforeTheStorysFadesIn()
     {
         using var game = new Game("02_Arena");
         game.Wait(3f);
-        game.Do("call Player PlayerStats.TakeDamage 1000");
-        game.Wait(0.75f);
-        var bgm = Game.Find<Transform>("AudioManager").GetComponentsInChildren<AudioSource>().Single(s => s.isPlaying);
-        Assert.Equal("BGM_Arena", bgm.clip.name);
-        Assert.InRange(bgm.volume, 0.3f, 0.7f);
-        game.Wait(0.8f);
-        Assert.DoesNotContain("BGM_Arena", Plays("AudioManager"));
+        Game.Find<EnemyStats>("Enemy").TakeDamage(100f, Vector2.right);
+        game.Wait(0.4f);
+        var bgm = Game.Find<AudioSource>("BGM2");
+        Assert.Equal(("BGM_Arena", true), (bgm.clip.name, bgm.volume is > 0.3f and < 0.7f));
+        game.Wait(0.5f);
+        Assert.Equal(("02_Arena", ""), (SceneManager.GetActiveScene().name, Plays("AudioManager")));
+        game.Wait(2f);
+        Assert.Equal(("03_Scene_R", "BGM_Scene_R", 1f), (SceneManager.GetActiveScene().name, Plays("AudioManager"), Game.Find<AudioSource>("BGM1").volume));
     }
 
     [Fact]
