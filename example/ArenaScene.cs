@@ -76,7 +76,7 @@ public static partial class Scenes
 
         Add<EnemyStats>(enemy, ("statsData", Asset<EnemyStatsData>("EnemyStatsData")), ("maxHealth", 50f));
         EnemyAttackHitboxChecker.HitboxInfo Box(string name) => new EnemyAttackHitboxChecker.HitboxInfo { slotName = name, boxName = name };
-        Add<EnemyAttackHitboxChecker>(enemy, ("skeletonAnimation", anim), ("playerLayer", (LayerMask)LayerMask.GetMask("Player")), ("damage", 10f),
+        Add<EnemyAttackHitboxChecker>(enemy, ("skeletonAnimation", anim), ("playerLayer", (LayerMask)LayerMask.GetMask("Player")), ("damage", 8f),
             ("weaponHitboxes", new List<EnemyAttackHitboxChecker.HitboxInfo> { Box("HitArea_Weapon"), Box("HitArea_Weapon2"), Box("HitArea_Weapon3") }),
             ("bodyHitboxes", new List<EnemyAttackHitboxChecker.HitboxInfo> { Box("DamageArea_Body") }));
         Add<BoundingBoxGizmoDrawer>(enemy, ("skeletonAnimation", anim));

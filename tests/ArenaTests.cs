@@ -51,6 +51,16 @@ public class ArenaTests
         Assert.Equal(0f, player.transform.position.y, 2);
         Assert.Equal("IDLE", Track(player));
         Assert.Equal(player.transform.position.x, Camera.main.transform.position.x, 1);
+
+        // 左クリックでも攻撃: エフェクトは遅れて向きに合わせた位置に出て、寿命で消える
+        game.Do("click 960 300");
+        Assert.Equal("ATTACK", Track(player));
+        game.Wait(0.12f);
+        var effect = Game.Find<Transform>("SlashEffect");
+        Assert.Equal(player.transform, effect.parent);
+        Assert.Equal(player.transform.position.x - 0.5f, effect.position.x, 2);
+        game.Wait(1f);
+        Assert.DoesNotContain(Engine.SceneObjects(), o => o.name == "SlashEffect");
     }
 
     [Fact]
@@ -161,16 +171,16 @@ public class ArenaTests
         game.Wait(0.35f);
         Assert.Equal(100f, stats.currentHP);
         game.Wait(0.1f);
-        Assert.Equal(90f, stats.currentHP);
+        Assert.Equal(92f, stats.currentHP);
         Assert.Equal("DAMAGE", Track(stats));
-        Assert.Equal(0.9f, Game.Find<Image>("PlayerHPFill").fillAmount, 2);
+        Assert.Equal(0.92f, Game.Find<Image>("PlayerHPFill").fillAmount, 2);
 
         // 無敵時間中は無効、切れれば再び当たる
         stats.TakeDamage(10f);
-        Assert.Equal(90f, stats.currentHP);
+        Assert.Equal(92f, stats.currentHP);
         game.Wait(0.6f);
         stats.TakeDamage(10f);
-        Assert.Equal(80f, stats.currentHP);
+        Assert.Equal(82f, stats.currentHP);
     }
 
     [Fact]
