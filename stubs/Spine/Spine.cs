@@ -15,11 +15,6 @@ namespace Spine
         {
             Name = name;
         }
-
-        public override string ToString()
-        {
-            return Name;
-        }
     }
 
     public class Event
@@ -31,11 +26,6 @@ namespace Spine
         {
             Time = time;
             Data = data;
-        }
-
-        public override string ToString()
-        {
-            return Data != null ? Data.Name : "(event)";
         }
     }
 
@@ -51,11 +41,6 @@ namespace Spine
             Duration = duration;
             Events.AddRange(events);
             Events.Sort((a, b) => a.Time.CompareTo(b.Time));
-        }
-
-        public override string ToString()
-        {
-            return Name;
         }
     }
 
@@ -81,11 +66,6 @@ namespace Spine
         protected Attachment(string name)
         {
             Name = name;
-        }
-
-        public override string ToString()
-        {
-            return Name;
         }
     }
 
@@ -162,11 +142,6 @@ namespace Spine
                 }
             }
         }
-
-        public override string ToString()
-        {
-            return Name;
-        }
     }
 
     public class SkeletonData
@@ -208,11 +183,6 @@ namespace Spine
         {
             return Animations.Find(a => a.Name == animationName);
         }
-
-        public override string ToString()
-        {
-            return Name ?? base.ToString();
-        }
     }
 
     public class Slot
@@ -225,11 +195,6 @@ namespace Spine
         {
             Data = data;
             Skeleton = skeleton;
-        }
-
-        public override string ToString()
-        {
-            return Data.Name;
         }
     }
 
@@ -390,28 +355,6 @@ namespace Spine
         {
             get { return completions > 0 || TrackTime >= AnimationEnd - AnimationStart; }
         }
-
-        public float AnimationTime
-        {
-            get
-            {
-                float length = AnimationEnd - AnimationStart;
-                if (length <= 0f)
-                {
-                    return AnimationStart;
-                }
-                if (Loop)
-                {
-                    return AnimationStart + TrackTime % length;
-                }
-                return AnimationStart + Math.Min(TrackTime, length);
-            }
-        }
-
-        public override string ToString()
-        {
-            return Animation.Name;
-        }
     }
 
     public class AnimationState
@@ -428,12 +371,6 @@ namespace Spine
         private readonly List<TrackEntry> tracks = new List<TrackEntry>();
 
         public AnimationStateData Data { get; }
-
-        // The current entry of each track (null for an empty track).
-        public IReadOnlyList<TrackEntry> Tracks
-        {
-            get { return tracks; }
-        }
 
         public AnimationState(AnimationStateData data)
         {

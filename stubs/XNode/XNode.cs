@@ -144,11 +144,6 @@ namespace XNode
             get { return connections.Count > 0; }
         }
 
-        public int ConnectionCount
-        {
-            get { return connections.Count; }
-        }
-
         // The port at the other end of the first connection.
         public NodePort Connection
         {
@@ -188,11 +183,6 @@ namespace XNode
                 other.connections.Remove(this);
             }
             connections.Clear();
-        }
-
-        public override string ToString()
-        {
-            return (node != null ? node.name : "?") + "." + fieldName;
         }
     }
 }
