@@ -43,7 +43,6 @@ namespace UnityEngine
         public static void Step()
         {
             frameCount++;
-            Time.unscaledDeltaTime = FrameTime;
             Time.deltaTime = FrameTime * Time.timeScale;
             Time.time += Time.deltaTime;
             Time.realtimeSinceStartup += FrameTime;

@@ -160,8 +160,6 @@ namespace UnityEngine
                 Engine.Activate(this);
             }
         }
-
-        public bool isActiveAndEnabled => enabledCalled;
     }
 
     public class MonoBehaviour : Behaviour

@@ -37,7 +37,6 @@ namespace UnityEngine
         // プロジェクト設定（Tags and Layers）にあたる: example が設定する
         public static void SetLayerName(int layer, string name) => names[layer] = name;
 
-        public static string LayerToName(int layer) => names[layer] ?? "";
         public static int NameToLayer(string layerName) => Array.IndexOf(names, layerName);
 
         public static int GetMask(params string[] layerNames)
@@ -157,10 +156,8 @@ namespace UnityEngine
     public struct RaycastHit2D
     {
         public Collider2D collider;
-        public Vector2 point;
         public float distance;
 
-        public Transform transform => collider != null ? collider.transform : null;
         public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
 
@@ -273,7 +270,7 @@ namespace UnityEngine
                 float tMin = 0f, tMax = distance;
                 if (!Slab(origin.x, d.x, b.min.x, b.max.x, ref tMin, ref tMax) || !Slab(origin.y, d.y, b.min.y, b.max.y, ref tMin, ref tMax)) continue;
                 if (best.collider == null || tMin < best.distance)
-                    best = new RaycastHit2D { collider = c, distance = tMin, point = origin + d * tMin };
+                    best = new RaycastHit2D { collider = c, distance = tMin };
             }
             return best;
         }

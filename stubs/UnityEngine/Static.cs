@@ -11,7 +11,6 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
         public static float time { get; internal set; }
         public static float realtimeSinceStartup { get; internal set; }
         public static float timeScale { get; set; } = 1f;
@@ -22,7 +21,6 @@ namespace UnityEngine
         None = 0,
         Tab = 9,
         Return = 13,
-        Escape = 27,
         Space = 32,
         A = 97,
         D = 100,
@@ -40,7 +38,6 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => held.Contains(key) && !heldLastFrame.Contains(key);
-        public static bool GetMouseButton(int button) => mouse[button];
         public static bool GetMouseButtonDown(int button) => mouse[button] && !mouseLastFrame[button];
 
         // example / テスト用: キーとボタンの押下状態を設定する（離せば次の押下はまた Down になる）

@@ -45,7 +45,6 @@ namespace UnityEngine
         public Vector3 lossyScale => parentRef == null ? localScale : Vector3.Scale(parentRef.lossyScale, localScale);
 
         public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
         public Vector3 forward => rotation * Vector3.forward;
 
         public void SetParent(Transform newParent, bool worldPositionStays = true)
@@ -96,13 +95,6 @@ namespace UnityEngine
             for (Transform t = this; t != null; t = t.parentRef)
                 if (t == other) return true;
             return false;
-        }
-
-        public Transform Find(string childName)
-        {
-            foreach (var child in children)
-                if (child.name == childName) return child;
-            return null;
         }
 
         internal void CopyFrom(Transform other)
