@@ -36,6 +36,8 @@ public sealed class Game : IDisposable
     public static T Find<T>(string name) where T : Component =>
         Engine.SceneObjects().First(o => o.name == name).GetComponent<T>();
 
+    public static bool Shown(string name) => Find<Transform>(name).gameObject.activeInHierarchy;
+
     public void Dispose()
     {
         Application.logMessageReceived -= Keep;

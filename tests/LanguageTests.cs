@@ -9,7 +9,6 @@ public class LanguageTests
 {
     private static LanguageManager Lang => LanguageManager.Instance;
     private static TMP_Text Label(string name) => Game.Find<Transform>(name).GetChild(0).GetComponent<TMP_Text>();
-    private static bool Shown(string name) => Game.Find<Transform>(name).gameObject.activeInHierarchy;
 
     [Fact]
     public void TheManagerLoadsTheLanguageAndChangesIt()
@@ -63,13 +62,13 @@ public class LanguageTests
         game.Do("key Tab");
         game.Do("click ConfigButton");
         game.Do("click LanguageClickArea");
-        Assert.True(Shown("LanguageSettingsPanel"));
+        Assert.True(Game.Shown("LanguageSettingsPanel"));
         game.Do("click 1700 300");
-        Assert.False(Shown("LanguageSettingsPanel"));
+        Assert.False(Game.Shown("LanguageSettingsPanel"));
         Assert.Equal(0, PlayerPrefs.GetInt("Language"));
         game.Do("click LanguageClickArea");
         game.Do("click English");
-        Assert.False(Shown("LanguageSettingsPanel"));
+        Assert.False(Game.Shown("LanguageSettingsPanel"));
         Assert.Equal("Language: English", Label("LanguageClickArea").text);
 
         game.Do("click Resolution1280x720Button");
@@ -88,12 +87,12 @@ public class LanguageTests
         using var game = new Game("03_Scene_R");
         game.Wait(0.5f);
         game.Do("click SettingsButton");
-        Assert.True(Shown("ConfigPanel"));
+        Assert.True(Game.Shown("ConfigPanel"));
         game.Do("click ConfigBackArea");
-        Assert.False(Shown("ConfigPanel"));
+        Assert.False(Game.Shown("ConfigPanel"));
         game.Do("click SettingsButton");
         game.Do("click SettingsButton");
-        Assert.False(Shown("ConfigPanel"));
+        Assert.False(Game.Shown("ConfigPanel"));
     }
 
     [Fact]

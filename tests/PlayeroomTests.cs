@@ -6,7 +6,6 @@ using Xunit;
 
 public class PlayeroomTests
 {
-    private static bool Shown(string name) => Game.Find<Transform>(name).gameObject.activeInHierarchy;
     private static PlayerController Player => Game.Find<PlayerController>("Player");
     private static float X => Player.transform.position.x;
 
@@ -34,25 +33,25 @@ public class PlayeroomTests
     {
         using var game = Room();
         game.Do("key S 1");
-        Assert.True(Shown("InteractionPanel"));
+        Assert.True(Game.Shown("InteractionPanel"));
         game.Do("key D 1");
-        Assert.False(Shown("InteractionPanel"));
+        Assert.False(Game.Shown("InteractionPanel"));
         game.Do("key S 1");
         game.Do("key Return");
-        Assert.True(Shown("SkillPanel"));
-        Assert.False(Shown("MapUI"));
+        Assert.True(Game.Shown("SkillPanel"));
+        Assert.False(Game.Shown("MapUI"));
         game.Do("click SkillCloseButton");
-        Assert.False(Shown("SkillPanel"));
-        Assert.False(Shown("MapUI"));
+        Assert.False(Game.Shown("SkillPanel"));
+        Assert.False(Game.Shown("MapUI"));
 
         // ボタンで開き、バックエリアで閉じる（メニューは開かない）
         game.Do("key D 1");
         game.Do("key S 1");
         game.Do("click InteractionPanel");
-        Assert.True(Shown("SkillPanel"));
+        Assert.True(Game.Shown("SkillPanel"));
         game.Do("click SkillBackArea");
-        Assert.False(Shown("SkillPanel"));
-        Assert.False(Shown("MenuPanel"));
+        Assert.False(Game.Shown("SkillPanel"));
+        Assert.False(Game.Shown("MenuPanel"));
     }
 
     [Fact]
@@ -62,11 +61,11 @@ public class PlayeroomTests
         game.Do("key Tab");
         game.Do("click SkillButton");
         game.Do("click DashButton");
-        Assert.True(Shown("DashIcon"));
-        Assert.False(Shown("RecoveryIcon"));
+        Assert.True(Game.Shown("DashIcon"));
+        Assert.False(Game.Shown("RecoveryIcon"));
         Assert.Equal(PlayerController.SkillType.Dash, Player.currentSkill);
         game.Do("click RecoveryButton");
-        Assert.False(Shown("DashIcon"));
+        Assert.False(Game.Shown("DashIcon"));
         Assert.Equal("recovery", PlayerPrefs.GetString("CurrentSkill"));
 
         Engine.Reset();
@@ -94,22 +93,22 @@ public class PlayeroomTests
     {
         using var game = Room();
         game.Do("key Tab");
-        Assert.True(Shown("MenuPanel"));
+        Assert.True(Game.Shown("MenuPanel"));
         foreach (var name in new[] { "Controls", "Skill", "Config", "Credits" })
         {
             game.Do($"click {name}Button");
-            Assert.True(Shown(name + "Panel"));
-            Assert.False(Shown("MenuPanel"));
+            Assert.True(Game.Shown(name + "Panel"));
+            Assert.False(Game.Shown("MenuPanel"));
             game.Do($"click {name}BackArea");
-            Assert.False(Shown(name + "Panel"));
-            Assert.True(Shown("MenuPanel"));
+            Assert.False(Game.Shown(name + "Panel"));
+            Assert.True(Game.Shown("MenuPanel"));
         }
         game.Do("click CloseButton");
-        Assert.False(Shown("MenuPanel"));
+        Assert.False(Game.Shown("MenuPanel"));
         game.Do("rightclick");
-        Assert.True(Shown("MenuPanel"));
+        Assert.True(Game.Shown("MenuPanel"));
         game.Do("rightclick");
-        Assert.False(Shown("MenuPanel"));
+        Assert.False(Game.Shown("MenuPanel"));
     }
 
     [Fact]
@@ -117,13 +116,13 @@ public class PlayeroomTests
     {
         using var game = Room();
         game.Do("key D 1.8");
-        Assert.True(Shown("GoArenaPanel"));
+        Assert.True(Game.Shown("GoArenaPanel"));
         game.Do("key D 1");
-        Assert.False(Shown("GoArenaPanel"));
+        Assert.False(Game.Shown("GoArenaPanel"));
         game.Do("key S 1");
         game.Do("key Return");
-        Assert.True(Shown("EnemySelectionPanel"));
-        Assert.False(Shown("GoArenaPanel"));
+        Assert.True(Game.Shown("EnemySelectionPanel"));
+        Assert.False(Game.Shown("GoArenaPanel"));
     }
 
     [Fact]
@@ -139,19 +138,19 @@ public class PlayeroomTests
         Assert.Equal(x, X);
 
         game.Do("click LevelSelectionButton");
-        Assert.True(Shown("HARD") && Shown("Skip"));
+        Assert.True(Game.Shown("HARD") && Game.Shown("Skip"));
         game.Do("click 1700 600");
-        Assert.False(Shown("HARD"));
+        Assert.False(Game.Shown("HARD"));
         game.Do("click LevelSelectionButton");
         game.Do("click GOD");
         Assert.Equal("God", Game.Find<TMP_Text>("LevelText").text);
-        Assert.True(Shown("LevelGOD"));
-        Assert.False(Shown("LevelNORMAL") || Shown("GOD"));
+        Assert.True(Game.Shown("LevelGOD"));
+        Assert.False(Game.Shown("LevelNORMAL") || Game.Shown("GOD"));
 
         game.Do("click GoArenaButton");
-        Assert.True(Shown("ConfirmPanel"));
+        Assert.True(Game.Shown("ConfirmPanel"));
         game.Do("click NoButton");
-        Assert.False(Shown("ConfirmPanel"));
+        Assert.False(Game.Shown("ConfirmPanel"));
         game.Do("click GoArenaButton");
         game.Do("click YesButton");
         game.Wait(5f);
