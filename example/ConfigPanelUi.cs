@@ -31,7 +31,8 @@ public static class ConfigPanelUi
     }
 
     // 設定の中身: 言語のクリックエリアと言語パネル、解像度ボタン
-    public static ConfigController Config(GameObject panel)
+    // languagePanelRaise: 言語パネルを上にずらす量（03_Scene_R ではメッセージウィンドウの上に出す）
+    public static ConfigController Config(GameObject panel, float languagePanelRaise = 0f)
     {
         var t = panel.transform;
         Text("Title", t, 400f, 840f, 1120f, 100f, "", "config.title");
@@ -43,13 +44,13 @@ public static class ConfigPanelUi
 
         var settings = Ui("LanguageSettingsPanel", t, 0f, 0f, 1920f, 1080f, image: false);
         settings.SetActive(false);
-        var languagePanel = Ui("LanguagePanel", settings.transform, 710f, 190f, 500f, 640f);
+        var languagePanel = Ui("LanguagePanel", settings.transform, 710f, 190f + languagePanelRaise, 500f, 640f);
         string[] labels = { "日本語", "English", "한국어", "繁體中文", "简体中文" };
         string[] fonts = { "NotoSansJP-Regular SDF", "LiberationSans SDF", "NotoSansKR-Regular SDF", "NotoSansTC-Regular SDF", "NotoSansSC-Regular SDF" };
         var buttons = new List<GameObject>();
         for (int i = 0; i < labels.Length; i++)
         {
-            buttons.Add(Area(((LanguageManager.Language)i).ToString(), languagePanel.transform, 760f, 720f - i * 120f, 400f, 90f, labels[i]));
+            buttons.Add(Area(((LanguageManager.Language)i).ToString(), languagePanel.transform, 760f, 720f + languagePanelRaise - i * 120f, 400f, 90f, labels[i]));
             buttons[i].transform.GetChild(0).GetComponent<TMP_Text>().font = Font(fonts[i]);
         }
 
@@ -67,7 +68,7 @@ public static class ConfigPanelUi
     {
         var button = Labeled("SettingsButton", canvas, 1540f, 980f, 140f, 70f, "menu.config");
         var panel = Panel("ConfigPanel", canvas, out var backArea);
-        Config(panel);
+        Config(panel, 160f);
         Add<ConfigPanelManager>(Go("ConfigPanelManager", canvas), ("configPanel", panel),
             ("settingButtons", new List<Button> { button }), ("backArea", backArea));
     }

@@ -120,7 +120,7 @@ namespace UnityEngine
         // example / テストは自分のフォルダを指定できる
         public static string persistentDataPath
         {
-            get => dataPath ??= Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "unity3d", "ActionGame");
+            get => dataPath ??= Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "unity3d", "ActionGame");
             set
             {
                 dataPath = value;
