@@ -55,10 +55,11 @@ public static class Program
                 Input.SetKey(key, false);
                 break;
             case "click":
-                Input.mousePosition = w.Length == 3 && float.TryParse(w[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
-                    ? new Vector3(x, Number(w[2]))
-                    : (Vector3)FindUi(line.Substring(6).Trim()).rect.center;
-                Press(0);
+                // click NAME [S] / click X Y [S]: S 秒押し続ける（省略時は 1 フレーム）
+                bool atPoint = float.TryParse(w[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float x);
+                int holdAt = atPoint ? 3 : 2;
+                Input.mousePosition = atPoint ? new Vector3(x, Number(w[2])) : (Vector3)FindUi(w[1]).rect.center;
+                Press(0, w.Length > holdAt ? Number(w[holdAt]) : 0f);
                 break;
             case "rightclick":
                 Press(1);
@@ -79,10 +80,11 @@ public static class Program
 
     private static float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);
 
-    private static void Press(int button)
+    private static void Press(int button, float seconds = 0f)
     {
         Input.SetMouseButton(button, true);
-        Engine.Step();
+        if (seconds > 0f) Engine.Run(seconds);
+        else Engine.Step();
         Input.SetMouseButton(button, false);
     }
 
@@ -136,11 +138,14 @@ public static class Program
             if (!mesh.enabled) parts.Add("hidden");
         foreach (var skeleton in go.GetComponents<SkeletonAnimation>())
             if (skeleton.valid)
+            {
+                if (skeleton.Skeleton.Skin != null) parts.Add("skin " + skeleton.Skeleton.Skin.Name);
                 for (int track = 0; track < 4; track++)
                 {
                     var entry = skeleton.AnimationState.GetCurrent(track);
                     if (entry != null) parts.Add($"track{track} {entry.Animation.Name}{(entry.Loop ? " (loop)" : entry.IsComplete ? " (done)" : "")}");
                 }
+            }
         foreach (var audio in go.GetComponents<AudioSource>())
             if (audio.isPlaying) parts.Add($"plays {audio.clip.name}{(audio.loop ? " (loop)" : "")} vol {audio.volume:F2}");
         sb.AppendLine(new string(' ', depth * 2) + go.name + "  " + string.Join(", ", parts));

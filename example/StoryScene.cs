@@ -15,14 +15,40 @@ public static partial class Scenes
         var skeleton = Skeleton("Jack",
             new[] { "IDLE:2", "PISTON1:1.5", "PISTON2:1.2", "FEEL1:2", "FEEL2:2", "FEEL3:2", "MOUTH1:0.5", "MOUTH2:0.6" },
             ("Body", "DamageArea_Body", -0.5f, 0f, 0.5f, 2f),
-            ("Face", "DamageArea_Head", -0.3f, 2f, 0.3f, 2.6f));
+            ("Face", "DamageArea_Head", -0.3f, 2f, 0.3f, 2.6f),
+            ("Peak", "DamageArea_Body", -0.6f, 0f, 0.6f, 2.2f));
         var jack = Go("Jack", null, 0f, 0f);
         var anim = SkeletonOn(jack, skeleton);
         Add<MultiSkinApplier>(jack, ("skinNames", new[] { "default", "Body", "Face" }));
-        Add<AnimationCoordinator>(jack, ("skeleton", anim));
-        var peak = Add<PeakCharacterController>(jack, ("skeletonAnimation", anim));
+        var coordinator = Add<AnimationCoordinator>(jack, ("skeleton", anim));
+        var peak = Add<PeakCharacterController>(jack, ("skeletonAnimation", anim), ("animationCoordinator", coordinator),
+            ("seController", jack.AddComponent<SEController>()));
+
+        // プレイモード: 通常再生パターン 3 段階と Peak パターン 2 つ（1 つはスキンを替える）
+        CharacterAnimationSet.NormalAnimationPattern Normal(int n, string motion, string facial, string lip) =>
+            new CharacterAnimationSet.NormalAnimationPattern
+            {
+                motionAnimation = motion, facialAnimation = facial, lipSyncAnimation = lip,
+                voiceClip = Clip($"VO_Jack_Normal{n}", 3f), seClip = Clip($"SE_Jack_Normal{n}", 1f),
+                voiceStopDelay = 0.5f, seStopDelay = 1f
+            };
+        PeakAnimationPattern Peak(int n, string motion, string facial, string lip, string skinName, float skinFadeOut) =>
+            new PeakAnimationPattern
+            {
+                motionAnimation = motion, facialAnimation = facial, lipSyncAnimation = lip,
+                voiceClip = Clip($"VO_Jack_Peak{n}", 3f), seClip = Clip($"SE_Jack_Peak{n}", 2f), sePlayDelay = 0.5f,
+                voiceStopDelay = 0.5f, seStopDelay = 1f, skinName = skinName, skinFadeOutDuration = skinFadeOut
+            };
         var set = Asset<CharacterAnimationSet>("JackAnimationSet", ("characterKey", "Jack"),
-            ("idleVoiceClip", Clip("VO_Jack_Idle", 4f)), ("idleVoiceLoop", true));
+            ("idleVoiceClip", Clip("VO_Jack_Idle", 4f)), ("idleVoiceLoop", true), ("idleVoiceStopDelay", 0.5f),
+            ("normal1", Normal(1, "PISTON1", "FEEL1", "MOUTH1")),
+            ("normal2", Normal(2, "PISTON1", "FEEL2", "MOUTH2")),
+            ("normal3", Normal(3, "PISTON2", "FEEL3", "MOUTH1")),
+            ("peakAnimationPatterns", new List<PeakAnimationPattern>
+            {
+                Peak(1, "PISTON2", "FEEL3", "MOUTH2", "Peak", 1.5f),
+                Peak(2, "PISTON1", "FEEL1", "MOUTH1", "", 0f)
+            }));
 
         // 台詞: Jack 3 行, Fish 0 行（飛ばされる）, Walker 3 行
         DialogueLine Line(string key, string facial, string motion, string lip, AudioClip voice, float speed = 1f, float loopEnd = 0f) =>
@@ -77,6 +103,8 @@ public static partial class Scenes
         // ゲージ: エディタでは previewFill を表示
         var gauge = Ui("PeakGauge", canvas, 40f, 980f, 400f, 40f);
         Add<FillPreviewer>(gauge, ("fillImage", gauge.GetComponent<Image>()), ("previewFill", 0.4f));
+        gauge.GetComponent<Image>().fillAmount = 0f;
+        Set(peak, "gaugeImage", gauge.GetComponent<Image>());
 
         ConfigPanelUi.ConfigPanel(canvas);
     }

@@ -27,4 +27,9 @@ public class SEController : MonoBehaviour
         source.loop = loop;
         source.Play();
     }
+
+    public void StopSE(SEType type)
+    {
+        if (sources.TryGetValue(type, out var source) && source != null) source.Stop();
+    }
 }

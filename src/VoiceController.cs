@@ -28,6 +28,11 @@ public class VoiceController : MonoBehaviour
         source.Play();
     }
 
+    public void StopVoice(VoiceType type)
+    {
+        if (sources.TryGetValue(type, out var source) && source != null) source.Stop();
+    }
+
     public void StopAll()
     {
         foreach (var source in sources.Values)

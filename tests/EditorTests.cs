@@ -69,7 +69,7 @@ public class EditorTests
         using var game = new Game("03_Scene_R");
         var gauge = Game.Find<Image>("PeakGauge");
         game.Wait(0.5f);
-        Assert.Equal(1f, gauge.fillAmount);
+        Assert.Equal(0f, gauge.fillAmount);
         Repaint(game);
         game.Wait(0.1f);
         Assert.Equal(0.4f, gauge.fillAmount);

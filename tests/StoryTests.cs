@@ -1,8 +1,10 @@
 // 03_Scene_R: the message window, its voices and animations, auto and hide, story and play mode.
 using System.Collections.Generic;
+using System.Linq;
 using Spine.Unity;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class StoryTests
@@ -198,5 +200,83 @@ public class StoryTests
         Assert.Equal("combined", skeleton.Skin.Name);
         Assert.Equal("DamageArea_Body", skeleton.FindSlot("DamageArea_Body").Attachment?.Name);
         Assert.Equal("DamageArea_Head", skeleton.FindSlot("DamageArea_Head").Attachment?.Name);
+    }
+    // プレイモード: Jack の鳴っているクリップとゲージ
+    private static string[] Playing => Game.Find<Transform>("Jack").GetComponents<AudioSource>().Where(s => s.isPlaying).Select(s => s.clip.name).OrderBy(n => n).ToArray();
+    private static float Fill => Game.Find<Image>("PeakGauge").fillAmount;
+    private static string Tracks => string.Join(" ", Enumerable.Range(0, 3).Select(t => Jack.GetCurrent(t).Animation.Name));
+
+    [Fact]
+    public void HoldingInPlayModeFillsTheGaugeThroughTheThreeStages()
+    {
+        using var game = new Game("03_Scene_R");
+        game.Wait(0.5f);
+        game.Do("click ChangeButton");
+        Assert.Equal(0f, Fill);
+        game.Do("click 960 700 0.6");
+        Assert.Equal(0.15f, Fill, 2);
+        Assert.Equal("PISTON1 FEEL1 MOUTH1", Tracks);
+        Assert.Equal(new[] { "SE_Jack_Normal1", "VO_Jack_Normal1" }, Playing);
+
+        game.Do("click 960 700 1.2");
+        Assert.Equal("PISTON1 FEEL2 MOUTH2", Tracks);
+        game.Wait(0.6f);
+        Assert.Equal(0.45f, Fill, 2);
+        Assert.Equal("IDLE FEEL2 MOUTH2", Tracks);
+        Assert.Equal(new[] { "SE_Jack_Normal2", "VO_Jack_Idle" }, Playing);
+        game.Wait(0.5f);
+        Assert.Equal(new[] { "VO_Jack_Idle" }, Playing);
+        Assert.Equal(Line("story_01"), Message);
+
+        game.Do("click 960 700 1.5");
+        Assert.Equal("PISTON2 FEEL3 MOUTH1", Tracks);
+        Assert.Equal(new[] { "SE_Jack_Normal3", "VO_Jack_Normal3" }, Playing);
+    }
+
+    [Fact]
+    public void ThePeakEndsWithTheGaugeEmptyUnlockedAndTheIdle()
+    {
+        using var game = new Game("03_Scene_R");
+        game.Wait(0.5f);
+        game.Do("click ChangeButton");
+        game.Do("click 960 700 4.1");
+        var skeleton = Game.Find<SkeletonAnimation>("Jack").Skeleton;
+        Assert.True(AnimationLockState.IsLocked);
+        Assert.Equal(("PISTON2 FEEL3 MOUTH2", "Peak"), (Tracks, skeleton.Skin.Name));
+        Assert.Equal(new[] { "SE_Jack_Normal3", "VO_Jack_Peak1" }, Playing);
+        game.Do("click 960 700 0.5");
+        Assert.Equal(1f, Fill);
+        Assert.Equal(new[] { "SE_Jack_Peak1", "VO_Jack_Peak1" }, Playing);
+
+        game.Wait(0.7f);
+        Assert.False(AnimationLockState.IsLocked);
+        Assert.Equal((0f, "IDLE", "Peak"), (Fill, Jack.GetCurrent(0).Animation.Name, skeleton.Skin.Name));
+        game.Wait(1.5f);
+        Assert.Equal(new[] { "VO_Jack_Idle" }, Playing);
+        Assert.Equal("default", skeleton.Skin.Name);
+    }
+
+    [Fact]
+    public void BackToStoryDuringAPeakSilencesAndUnlocksAndASetWithoutPeaksIdles()
+    {
+        using var game = new Game("03_Scene_R");
+        game.Wait(0.5f);
+        game.Do("click ChangeButton");
+        game.Do("click 960 700 4.1");
+        game.Do("click ChangeButton");
+        game.Wait(2f);
+        Assert.Equal((0f, false, "default"), (Fill, AnimationLockState.IsLocked, Game.Find<SkeletonAnimation>("Jack").Skeleton.Skin.Name));
+        Assert.Empty(Playing);
+        game.Do("click MessageWindow");
+        Assert.Equal(Line("story_02"), Message);
+
+        Window.GetCurrentCharacterAnimationSet().peakAnimationPatterns.Clear();
+        game.Do("click ChangeButton");
+        game.Do("click 960 700 4.1");
+        game.Wait(0.1f);
+        Assert.True(game.Logged("[PeakCharacterController] 'Jack' に Peak 用アニメーションパターンがありません"));
+        Assert.False(AnimationLockState.IsLocked);
+        Assert.Equal("IDLE", Jack.GetCurrent(0).Animation.Name);
+        Assert.True(Fill < 0.1f);
     }
 }

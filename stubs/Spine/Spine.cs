@@ -255,6 +255,16 @@ namespace Spine
             Skin = newSkin;
         }
 
+        public void SetSkin(string skinName)
+        {
+            var skin = Data.FindSkin(skinName);
+            if (skin == null)
+            {
+                throw new ArgumentException("Skin not found: " + skinName, nameof(skinName));
+            }
+            SetSkin(skin);
+        }
+
         public void SetSlotsToSetupPose()
         {
             foreach (var slot in Slots)

@@ -38,6 +38,7 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => held.Contains(key) && !heldLastFrame.Contains(key);
+        public static bool GetMouseButton(int button) => mouse[button];
         public static bool GetMouseButtonDown(int button) => mouse[button] && !mouseLastFrame[button];
 
         // example / テスト用: キーとボタンの押下状態を設定する（離せば次の押下はまた Down になる）
