@@ -101,10 +101,10 @@ public static partial class Scenes
         Add<CharacterDialogueNotifier>(jack, ("dialogueData", dialogue), ("messageWindowController", messages));
 
         // ゲージ: エディタでは previewFill を表示
-        var gauge = Ui("PeakGauge", canvas, 40f, 980f, 400f, 40f);
-        Add<FillPreviewer>(gauge, ("fillImage", gauge.GetComponent<Image>()), ("previewFill", 0.4f));
-        gauge.GetComponent<Image>().fillAmount = 0f;
-        Set(peak, "gaugeImage", gauge.GetComponent<Image>());
+        var gauge = Ui("PeakGauge", canvas, 40f, 980f, 400f, 40f).GetComponent<Image>();
+        gauge.fillAmount = 0f;
+        Add<FillPreviewer>(gauge.gameObject, ("fillImage", gauge), ("previewFill", 0.4f));
+        Set(peak, "gaugeImage", gauge);
 
         ConfigPanelUi.ConfigPanel(canvas);
     }

@@ -201,6 +201,7 @@ public class StoryTests
         Assert.Equal("DamageArea_Body", skeleton.FindSlot("DamageArea_Body").Attachment?.Name);
         Assert.Equal("DamageArea_Head", skeleton.FindSlot("DamageArea_Head").Attachment?.Name);
     }
+
     // プレイモード: Jack の鳴っているクリップとゲージ
     private static string[] Playing => Game.Find<Transform>("Jack").GetComponents<AudioSource>().Where(s => s.isPlaying).Select(s => s.clip.name).OrderBy(n => n).ToArray();
     private static float Fill => Game.Find<Image>("PeakGauge").fillAmount;
