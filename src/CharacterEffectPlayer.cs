@@ -118,24 +118,10 @@ public class CharacterEffectPlayer : MonoBehaviour
                                      spawnPos,
                                      entry.effectPrefab.transform.rotation);
 
-        // 3) 見た目を反転
+        // 3) 見た目を反転（Collider2D もこのスケールで一緒に反転する）
         obj.transform.localScale = new Vector3(entry.scale.x * facing,
                                                entry.scale.y,
                                                entry.scale.z);
-
-        // ------------- PolygonCollider2D を反転 -------------
-        PolygonCollider2D pc = obj.GetComponent<PolygonCollider2D>();
-        if (pc != null)
-        {
-            // 全 Path をミラーリング
-            for (int p = 0; p < pc.pathCount; ++p)
-            {
-                Vector2[] pts = pc.GetPath(p);
-                for (int i = 0; i < pts.Length; ++i)
-                    pts[i].x *= facing;          // X だけ反転
-                pc.SetPath(p, pts);
-            }
-        }
 
         // 4) 最後に Parent を付けて「世界位置を保ったまま」追従させる
         if (!entry.useWorldCoords)
@@ -185,8 +171,9 @@ public class CharacterEffectPlayer : MonoBehaviour
 
         e.lastSpawned.transform.position = newPos;
 
+        // actorRoot の子なら親のスケールで既に反転しているので、ローカルでは反転しない
         e.lastSpawned.transform.localScale =
-            new Vector3(e.scale.x * facing, e.scale.y, e.scale.z);
+            new Vector3(e.scale.x * (e.useWorldCoords ? facing : 1f), e.scale.y, e.scale.z);
     }
 
     // 寿命推定（ParticleSystem 優先 → Animator）

@@ -60,35 +60,40 @@ public class EnemyAttackHitboxChecker : MonoBehaviour
 
     void Update()
     {
-        if (!triggerActive) return;
-
-        attackTimer -= Time.deltaTime;
-        if (attackTimer <= 0f)
+        // 攻撃イベントから hitCheckDuration 秒だけ武器の攻撃判定が有効（接触ダメージはこの外でも続く）
+        if (triggerActive)
         {
-            triggerActive = false;
-            return;
+            attackTimer -= Time.deltaTime;
+            if (attackTimer <= 0f)
+            {
+                triggerActive = false;
+            }
         }
 
-        // --- 武器当たり判定 ---
         Collider2D[] players = Physics2D.OverlapCircleAll(transform.position, playerSearchRadius, playerLayer);
-        Debug.Log($"◎ players.Length = {players.Length}");
-        foreach (var hitbox in weaponHitboxes)
+
+        // --- 武器当たり判定 ---
+        if (triggerActive)
         {
-            var attackerPoly = GetBoundingBoxWorldVertices(hitbox.slotName, hitbox.boxName);
-            if (attackerPoly == null) continue;
-            foreach (var col in players)
+            Debug.Log($"◎ players.Length = {players.Length}");
+            foreach (var hitbox in weaponHitboxes)
             {
-                var targetAnim = col.GetComponentInChildren<SkeletonAnimation>();
-                if (targetAnim == null) continue;
-                if (IsHit(attackerPoly, targetAnim, "DamageArea_Head", "DamageArea_Head") ||
-                    IsHit(attackerPoly, targetAnim, "DamageArea_Body", "DamageArea_Body"))
+                var attackerPoly = GetBoundingBoxWorldVertices(hitbox.slotName, hitbox.boxName);
+                if (attackerPoly == null) continue;
+                foreach (var col in players)
                 {
-                    col.GetComponentInParent<PlayerStats>()?.TakeDamage(damage);
-                    triggerActive = false;
-                    break;
+                    var targetAnim = col.GetComponentInChildren<SkeletonAnimation>();
+                    if (targetAnim == null) continue;
+                    if (IsHit(attackerPoly, targetAnim, "DamageArea_Head", "DamageArea_Head") ||
+                        IsHit(attackerPoly, targetAnim, "DamageArea_Body", "DamageArea_Body"))
+                    {
+                        col.GetComponentInParent<PlayerStats>()?.TakeDamage(damage);
+                        triggerActive = false;
+                        break;
+                    }
                 }
+                if (!triggerActive) break;
             }
-            if (!triggerActive) break;
         }
 
         // --- 接触による弱ダメージ ---
@@ -113,6 +118,7 @@ public class EnemyAttackHitboxChecker : MonoBehaviour
                             break;
                         }
                     }
+                    if (contactDamageTimer > 0f) break; // 1 回の判定で与えるのは 1 度だけ
                 }
             }
         }
@@ -139,6 +145,7 @@ public class EnemyAttackHitboxChecker : MonoBehaviour
                             break;
                         }
                     }
+                    if (bodyContactTimer > 0f) break; // 1 回の判定で与えるのは 1 度だけ
                 }
             }
         }

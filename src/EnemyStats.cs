@@ -98,9 +98,9 @@ public class EnemyStats : MonoBehaviour
         // レイヤー戻し
         gameObject.layer = defaultLayer;
 
-        // 地面着地を待つフラグを立てる
-        awaitingGrounded = true;
-        rb.bodyType = RigidbodyType2D.Static;
+        // 地面着地を待つフラグを立てる（すでに接地していればその場で Static 化）
+        awaitingGrounded = !IsGrounded();
+        if (!awaitingGrounded) rb.bodyType = RigidbodyType2D.Static;
     }
     bool IsGrounded()
     {

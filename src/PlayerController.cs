@@ -205,7 +205,7 @@ public class PlayerController : MonoBehaviour
         // 現在再生中のアニメーションと異なるなら再生
         var currentTrack = skeletonAnimation.AnimationState.GetCurrent(0);
         bool isSameAnim = currentTrack != null && currentTrack.Animation != null && currentTrack.Animation.Name == animationName;
-        bool isStillPlaying = currentTrack != null && !currentTrack.IsComplete;
+        bool isStillPlaying = currentTrack != null && (currentTrack.Loop || !currentTrack.IsComplete); // ループは 1 周後も再生中
 
         if (isSameAnim && isStillPlaying) return;
 
@@ -243,7 +243,7 @@ public class PlayerController : MonoBehaviour
         // ジャンプアニメ終了時
         else if (finishedAnim == "JUMP")
         {
-            isJumping = false;
+            // isJumping は着地（OnCollisionEnter2D）で戻す: 空中でアニメが終わっても二段ジャンプさせない
             if (!isAttacking)
                 SetAnimation(rb.velocity.x != 0 ? "WALK" : "IDLE", true);
         }
@@ -306,7 +306,7 @@ public class PlayerController : MonoBehaviour
         var track = skeletonAnimation.AnimationState.GetCurrent(0);
 
         // track が null または animation が null または 完了していたら止まっている扱い
-        if (track == null || track.Animation == null || track.IsComplete)
+        if (track == null || track.Animation == null || (track.IsComplete && !track.Loop))
         {
             Debug.LogWarning("[Recovery] アニメーションが停止しているため、強制再生を試みます。");
 

@@ -59,8 +59,27 @@ public class ArenaTests
         var effect = Game.Find<Transform>("SlashEffect");
         Assert.Equal(player.transform, effect.parent);
         Assert.Equal(player.transform.position.x - 0.5f, effect.position.x, 2);
+        Assert.True(effect.lossyScale.x < 0f);
+        var area = effect.GetComponent<PolygonCollider2D>().bounds;
+        Assert.Equal(player.transform.position.x - 1.5f, area.min.x, 2);
+        Assert.Equal(player.transform.position.x - 0.5f, area.max.x, 2);
         game.Wait(1f);
         Assert.DoesNotContain(Engine.SceneObjects(), o => o.name == "SlashEffect");
+    }
+
+    [Fact]
+    public void AJumpWhoseAnimationEndsInTheAirCannotJumpAgainBeforeLanding()
+    {
+        using var game = new Game("02_Arena");
+        Face(game, 10f, ai: false);
+        var player = Game.Find<PlayerController>("Player");
+        player.jumpForce = 15f;
+        game.Do("key Space");
+        game.Wait(0.9f);
+        Assert.Equal("IDLE", Track(player));
+        game.Do("key Space");
+        game.Wait(0.3f);
+        Assert.Equal(0f, player.transform.position.y, 2);
     }
 
     [Fact]
@@ -106,6 +125,7 @@ public class ArenaTests
         using var game = new Game("02_Arena");
         Assert.Null(Game.Find<SkeletonAnimation>("Enemy").Skeleton.FindSlot("DamageArea_Body").Attachment);
         var enemy = Face(game, 1.5f, ai: false);
+        enemy.GetComponent<EnemyAttackHitboxChecker>().enableContactDamage = false; // 武器に触れているだけの継続ダメージは別に試す
         var stats = enemy.GetComponent<EnemyStats>();
         Game.Find<CharacterEffectPlayer>("Player").enabled = false;
         Assert.NotNull(Game.Find<SkeletonAnimation>("Enemy").Skeleton.FindSlot("DamageArea_Body").Attachment);
@@ -157,6 +177,13 @@ public class ArenaTests
         Assert.Equal(0.9f, Game.Find<Image>("EnemyHPBar").fillAmount, 2);
         Assert.Equal(new Vector3(3f, 2.5f, 0f), Game.Find<Transform>("EnemyHPBar").position);
 
+        // 空中で終わったノックバックは着地を待って Static に戻る
+        enemy.transform.position += new Vector3(0f, 3f, 0f);
+        stats.TakeDamage(5f, Vector2.right);
+        game.Wait(2f);
+        Assert.Equal(0f, enemy.transform.position.y, 1);
+        Assert.Equal(RigidbodyType2D.Static, body.bodyType);
+
         stats.Heal(100f);
         Assert.Equal(50f, stats.currentHealth);
     }
@@ -166,6 +193,7 @@ public class ArenaTests
     {
         using var game = new Game("02_Arena");
         var enemy = Face(game, 1.5f, ai: false);
+        enemy.GetComponent<EnemyAttackHitboxChecker>().enableContactDamage = false; // 武器に触れているだけの継続ダメージは別に試す
         var stats = Game.Find<PlayerStats>("Player");
         enemy.PlayAnimation("ATTACK1", false);
         game.Wait(0.35f);
@@ -181,6 +209,30 @@ public class ArenaTests
         game.Wait(0.6f);
         stats.TakeDamage(10f);
         Assert.Equal(82f, stats.currentHP);
+    }
+
+    [Fact]
+    public void TouchingTheEnemysWeaponOrBodyHurtsOncePerIntervalWithoutAnAttack()
+    {
+        using var game = new Game("02_Arena");
+        var enemy = Face(game, 1.5f, ai: false);
+        var checker = enemy.GetComponent<EnemyAttackHitboxChecker>();
+        var stats = Game.Find<PlayerStats>("Player");
+
+        // 武器の箱 3 つに触れていても、1 秒に 1 度だけ
+        game.Wait(0.1f);
+        Assert.Equal(95f, stats.currentHP);
+        game.Wait(1f);
+        Assert.Equal(90f, stats.currentHP);
+
+        // 本体の箱 2 つに触れても 1 度だけ
+        game.Wait(0.5f);
+        checker.enableContactDamage = false;
+        checker.bodyHitboxes.Add(new EnemyAttackHitboxChecker.HitboxInfo { slotName = "DamageArea_Head", boxName = "DamageArea_Head" });
+        enemy.transform.position = Game.Find<Transform>("Player").position + new Vector3(0.5f, 0f, 0f);
+        game.Wait(0.1f);
+        Assert.Equal(85f, stats.currentHP);
+        Assert.False(game.Logged("無敵中のためダメージ無効"));
     }
 
     [Fact]
@@ -208,6 +260,7 @@ public class ArenaTests
     {
         using var game = new Game("02_Arena");
         var enemy = Face(game, 1.5f);
+        enemy.GetComponent<EnemyAttackHitboxChecker>().enableContactDamage = false; // 武器に触れているだけの継続ダメージは別に試す
         enemy.PlayAnimation("ATTACK1", false);
         game.Wait(0.1f);
         Game.Find<PlayerStats>("Player").TakeDamage(100f);

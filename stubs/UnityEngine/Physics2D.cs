@@ -125,21 +125,9 @@ namespace UnityEngine
     {
         [SerializeField] private List<Vector2[]> paths = new List<Vector2[]>();
 
-        public int pathCount
-        {
-            get => paths.Count;
-            set
-            {
-                while (paths.Count < value) paths.Add(new Vector2[0]);
-                while (paths.Count > value) paths.RemoveAt(paths.Count - 1);
-            }
-        }
-
-        public Vector2[] GetPath(int index) => (Vector2[])paths[index].Clone();
-
         public void SetPath(int index, Vector2[] points)
         {
-            if (index >= paths.Count) pathCount = index + 1;
+            while (paths.Count <= index) paths.Add(new Vector2[0]);
             paths[index] = (Vector2[])points.Clone();
         }
 
