@@ -8,16 +8,21 @@ public class AssaultAttack1 : MonoBehaviour, IEnemyStateBehaviour
     public string animationName = "ASSAULT_ATTACK1";
 
     bool busy;
+    Coroutine attackRoutine;
 
     public void OnStateEnter(EnemyAI enemy, MonoStateNode node)
     {
         if (busy) return;
         busy = true;
-        enemy.StartCoroutine(DoAttack(enemy, node));
+        attackRoutine = enemy.StartCoroutine(DoAttack(enemy, node));
     }
 
     public void OnStateUpdate(EnemyAI e, MonoStateNode n) { }
-    public void OnStateExit (EnemyAI e, MonoStateNode n)  => busy = false;
+    public void OnStateExit (EnemyAI e, MonoStateNode n)
+    {
+        busy = false;
+        if (attackRoutine != null) e.StopCoroutine(attackRoutine); // 出たステートの攻撃は続けない
+    }
 
     IEnumerator DoAttack(EnemyAI enemy, MonoStateNode node)
     {

@@ -7,6 +7,7 @@ public class DashAttackBehaviour : MonoBehaviour, IEnemyStateBehaviour
 {
     private Vector3 lastTargetPos;
     private bool isRunning = false;
+    private Coroutine attackRoutine;
 
     // 高速移動の持続時間
     private const float dashDuration = 0.3f;
@@ -20,7 +21,7 @@ public class DashAttackBehaviour : MonoBehaviour, IEnemyStateBehaviour
         enemy.FaceTo(lastTargetPos);
         enemy.hasReachedTarget = false;
 
-        enemy.StartCoroutine(Dash(enemy, node));
+        attackRoutine = enemy.StartCoroutine(Dash(enemy, node));
     }
 
     public void OnStateUpdate(EnemyAI enemy, MonoStateNode node)
@@ -36,6 +37,7 @@ public class DashAttackBehaviour : MonoBehaviour, IEnemyStateBehaviour
     public void OnStateExit(EnemyAI e, MonoStateNode n)
     {
         isRunning = false;
+        if (attackRoutine != null) e.StopCoroutine(attackRoutine); // 出たステートの攻撃は続けない
     }
 
     private IEnumerator Dash(EnemyAI enemy, MonoStateNode node)

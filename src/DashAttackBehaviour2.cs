@@ -7,6 +7,7 @@ public class DashAttackBehaviour2 : MonoBehaviour, IEnemyStateBehaviour
 {
     private Vector3 lastTargetPos;
     private bool isRunning = false;
+    private Coroutine attackRoutine;
 
     private const float dashDuration = 0.3f;
 
@@ -19,7 +20,7 @@ public class DashAttackBehaviour2 : MonoBehaviour, IEnemyStateBehaviour
         enemy.FaceTo(lastTargetPos);
         enemy.hasReachedTarget = false;
 
-        enemy.StartCoroutine(Dash(enemy, node));
+        attackRoutine = enemy.StartCoroutine(Dash(enemy, node));
     }
 
     public void OnStateUpdate(EnemyAI enemy, MonoStateNode node)
@@ -33,6 +34,7 @@ public class DashAttackBehaviour2 : MonoBehaviour, IEnemyStateBehaviour
     public void OnStateExit(EnemyAI e, MonoStateNode n)
     {
         isRunning = false;
+        if (attackRoutine != null) e.StopCoroutine(attackRoutine); // 出たステートの攻撃は続けない
     }
 
     private IEnumerator Dash(EnemyAI enemy, MonoStateNode node)
@@ -63,7 +65,7 @@ public class DashAttackBehaviour2 : MonoBehaviour, IEnemyStateBehaviour
             yield return MoveUtility.MoveBy(enemy.transform, offset, moveTime);
 
         /* ---- 「ダッシュ斬り2」：敵 → プレイヤー方向で固定 ---- */
-        Vector3 rawDir = (lastTargetPos - start);
+        Vector3 rawDir = (lastTargetPos - enemy.transform.position); // 事前移動後の位置から
         Vector3 dir    = (rawDir.sqrMagnitude > Mathf.Epsilon)
                          ? rawDir.normalized
                          // すでに X 座標が一致していて rawDir が極小の場合はフォールバック

@@ -140,14 +140,23 @@ public class MonoStateNode : EnemyStateNode
         _active?.OnStateExit(enemy, this);
 
         // ② 除外しつつ抽選
+        var pool = new List<WeightedBehaviour>();
+        float total = 0f;
         foreach (var wb in behaviours)
         {
             if (wb.behaviourTypeName == excludeType.FullName)   continue;
             if (!wb.IsInRange(enemy))                           continue;
             if (wb.weight <= 0f)                                continue;
 
-            RunBehaviour(enemy, wb);                            // 採用実行
-            return;
+            pool.Add(wb);
+            total += wb.weight;
+        }
+
+        float pick = Random.value * total;
+        foreach (var wb in pool)
+        {
+            pick -= wb.weight;
+            if (pick <= 0f) { RunBehaviour(enemy, wb); return; }   // 採用実行
         }
 
         // ③ 該当なし → ノード完了 & 遷移

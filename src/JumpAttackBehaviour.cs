@@ -6,6 +6,7 @@ using UnityEngine;
 public class JumpAttackBehaviour : MonoBehaviour, IEnemyStateBehaviour
 {
     private bool isJumping = false;
+    private Coroutine attackRoutine;
     private const float jumpDuration =  0f;
     private const float jumpHeight   =  0f;
 
@@ -15,7 +16,7 @@ public class JumpAttackBehaviour : MonoBehaviour, IEnemyStateBehaviour
         isJumping = true;
 
         enemy.FaceTo(enemy.player.position);
-        enemy.StartCoroutine(DoJumpAttack(enemy, node));
+        attackRoutine = enemy.StartCoroutine(DoJumpAttack(enemy, node));
     }
 
     public void OnStateUpdate(EnemyAI enemy, MonoStateNode node) { }
@@ -23,6 +24,7 @@ public class JumpAttackBehaviour : MonoBehaviour, IEnemyStateBehaviour
     public void OnStateExit(EnemyAI enemy, MonoStateNode node)
     {
         isJumping = false;
+        if (attackRoutine != null) enemy.StopCoroutine(attackRoutine); // 出たステートの攻撃は続けない
     }
 
     private IEnumerator DoJumpAttack(EnemyAI enemy, MonoStateNode node)

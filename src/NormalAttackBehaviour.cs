@@ -5,13 +5,14 @@ using UnityEngine;
 public class NormalAttackBehaviour : MonoBehaviour, IEnemyStateBehaviour
 {
     private bool busy = false;
+    private Coroutine attackRoutine;
     public string animationName = "ATTACK1";
 
     public void OnStateEnter(EnemyAI enemy, MonoStateNode node)
     {
         if (busy) return;
         busy = true;
-        enemy.StartCoroutine(DoAttack(enemy, node));
+        attackRoutine = enemy.StartCoroutine(DoAttack(enemy, node));
     }
 
     public void OnStateUpdate(EnemyAI e, MonoStateNode n) { }
@@ -19,6 +20,7 @@ public class NormalAttackBehaviour : MonoBehaviour, IEnemyStateBehaviour
     public void OnStateExit(EnemyAI e, MonoStateNode n)
     {
         busy = false;
+        if (attackRoutine != null) e.StopCoroutine(attackRoutine); // 出たステートの攻撃は続けない
     }
 
     private IEnumerator DoAttack(EnemyAI enemy, MonoStateNode node)

@@ -5,19 +5,21 @@ using UnityEngine;
 public class NormalAttackBehaviour2 : MonoBehaviour, IEnemyStateBehaviour
 {
     private bool busy = false;
+    private Coroutine attackRoutine;
     public string animationName = "ATTACK2";
 
     public void OnStateEnter(EnemyAI enemy, MonoStateNode node)
     {
         if (busy) return;
         busy = true;
-        enemy.StartCoroutine(DoAttack(enemy, node));
+        attackRoutine = enemy.StartCoroutine(DoAttack(enemy, node));
     }
 
     public void OnStateUpdate(EnemyAI e, MonoStateNode n) { }
     public void OnStateExit(EnemyAI e, MonoStateNode n)
     {
         busy = false;
+        if (attackRoutine != null) e.StopCoroutine(attackRoutine); // 出たステートの攻撃は続けない
     }
 
     private IEnumerator DoAttack(EnemyAI enemy, MonoStateNode node)

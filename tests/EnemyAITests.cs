@@ -85,9 +85,12 @@ public class EnemyAITests
             enemy.TransitionTo(state);
             Assert.True(enemy.transform.localScale.x > 0f, type);
             Assert.Equal(anim, Track(enemy));
+            game.Wait(0.05f);
+            enemy.TransitionTo(state); // 待っている間に出て入り直しても、攻撃は 1 つだけ続く
             for (int i = 0; i < 120 && Count(game, mark, $"[{node}] → [Back]") == 0; i++) game.Wait(1f / 60f);
-            Assert.True(Count(game, mark, $"[{node}] → [Back]") == 1, type);
             Assert.True(enemy.transform.position.x < player.position.x + 1.8f, type);
+            game.Wait(1.2f);
+            Assert.True(Count(game, mark, $"[{node}] → [Back]") == 1, type);
         }
     }
 
@@ -121,11 +124,20 @@ public class EnemyAITests
         enemy.TransitionTo(attack1);
         Assert.Equal(1, Count(game, mark, "[Attack1] → [Back]"));
 
-        // ExecuteNewBehaviour: 指定の型以外を実行する
+        // ExecuteNewBehaviour: 指定の型以外を実行する、残りが複数なら重みで抽選する
         attack1.behaviours[0].weight = 1f;
         enemy.TransitionTo(attack1);
         attack1.ExecuteNewBehaviour(enemy, typeof(NormalAttackBehaviour2));
         Assert.Equal("ATTACK1", Track(enemy));
+        enemy.transform.position = Game.Find<Transform>("Player").position + new Vector3(2f, 0f, 0f);
+        var picked = new HashSet<string>();
+        for (int i = 0; i < 20; i++)
+        {
+            enemy.TransitionTo(attack1);
+            attack1.ExecuteNewBehaviour(enemy, typeof(NormalAttackBehaviour2));
+            picked.Add(Track(enemy));
+        }
+        Assert.Equal(new[] { "ASSAULT_ATTACK1", "ATTACK1" }, picked.OrderBy(a => a));
     }
 
     [Fact]
