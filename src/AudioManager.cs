@@ -19,6 +19,7 @@ public class AudioManager : MonoBehaviour
     [SerializeField] private AudioMixer audioMixer;
 
     private int currentBGMIndex = 0; // 現在再生中のBGM AudioSource
+    private Coroutine bgmFadeRoutine; // 進行中のクロスフェード
 
     // PlayerPrefsキー
     private const string MASTER_VOLUME_KEY = "MasterVolume";
@@ -38,8 +39,11 @@ public class AudioManager : MonoBehaviour
             Destroy(gameObject);
             return;
         }
+    }
 
-        LoadAudioSettings(); // PlayerPrefs から前回のボリューム設定を読み込む
+    private void Start()
+    {
+        LoadAudioSettings(); // PlayerPrefs から前回のボリューム設定を読み込む（AudioMixer へは Awake では反映されない）
     }
 
     /// <summary>
@@ -71,9 +75,12 @@ public class AudioManager : MonoBehaviour
         nextSource.clip = clip;
         nextSource.loop = true;
 
+        if (bgmFadeRoutine != null) StopCoroutine(bgmFadeRoutine); // フェード中のソースを二重に扱わない
+
         if (fade)
         {
-            StartCoroutine(FadeBGM(bgmSources[currentBGMIndex], nextSource, fadeDuration));
+            bgmFadeRoutine = StartCoroutine(FadeBGM(bgmSources[currentBGMIndex], nextSource, fadeDuration));
+            currentBGMIndex = nextIndex; // フェード中の停止要求も新しい BGM に向ける
         }
         else
         {

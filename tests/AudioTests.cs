@@ -70,6 +70,7 @@ public class AudioTests
         Engine.Reset();
         Scenes.RegisterAll();
         SceneManager.LoadSceneNow("01_Playeroom");
+        game.Wait(1f / 60f);
         Assert.Equal(-6.02f, Db("BGMVolume"), 2);
         Assert.Equal(0f, Db("SEVolume"));
     }
