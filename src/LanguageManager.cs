@@ -9,7 +9,7 @@ using Newtonsoft.Json;
 public class LanguageManager : MonoBehaviour
 {
     public static LanguageManager Instance;
-    public string CurrentLanguage { get; private set; } = "Japanese";
+    public string CurrentLanguage => currentLanguage.ToString();
 
     [Header("フォント設定")]
     public TMP_FontAsset fontJapanese;

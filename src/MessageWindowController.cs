@@ -142,7 +142,7 @@ public class MessageWindowController : MonoBehaviour
             {
                 // ChangeButtonのクリック判定を最優先
                 if (result.gameObject == changeButton ||
-                    result.gameObject.transform.IsChildOf(changeButton.transform))
+                    (changeButton != null && result.gameObject.transform.IsChildOf(changeButton.transform)))
                 {
                     isChangeButtonClicked = true;
                     break;
@@ -196,6 +196,7 @@ public class MessageWindowController : MonoBehaviour
         }
 
         var currentCharacter = dialogueData.characterDialogues[currentCharacterIndex];
+        if (currentCharacter.lines.Count == 0) { AdvanceDialogue(); return; } // 台詞の無いキャラクターは飛ばす
         var currentLine = currentCharacter.lines[currentLineIndex];
 
         // UI更新
@@ -332,7 +333,7 @@ public class MessageWindowController : MonoBehaviour
             AdvanceDialogue();
 
             // 最後の台詞に到達したら自動停止
-            if (currentCharacterIndex >= dialogueData.characterDialogues.Count)
+            if (dialogueData != null && currentCharacterIndex >= dialogueData.characterDialogues.Count)
             {
 
                 isAutoMode = false;

@@ -8,7 +8,7 @@ public static class MoveUtility
     /// </summary>
     public static IEnumerator MoveBy(this Transform t, Vector3 offset, float duration)
     {
-        if (duration <= 0f) { t.Translate(offset, Space.Self); yield break; }
+        if (duration <= 0f) { t.localPosition += offset; yield break; } // 補間時と同じく localPosition に足す
 
         Vector3 start = t.localPosition;
         Vector3 goal  = start + offset;

@@ -38,6 +38,7 @@ public class PlayerStats : MonoBehaviour
         if (currentHP <= 0)
         {
             currentHP = 0f;
+            isInvincible = true; // 死亡後は無敵: 追撃で Die を繰り返さない
             Die();
         }
         else

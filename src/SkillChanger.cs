@@ -46,7 +46,7 @@ public class SkillChanger : MonoBehaviour
             return;
         }
 
-        found.skillIcon.SetActive(true);
+        if (found.skillIcon != null) found.skillIcon.SetActive(true);
 
         if (player != null)
         {

@@ -37,9 +37,9 @@ public class SpineHitboxChecker : MonoBehaviour
         // ② 判定ウィンドウが開いているなら
         if (attackHitTimer > 0f)
         {
-            if (playerController.IsDashing()) return;
+            attackHitTimer -= Time.deltaTime; // ダッシュ中も判定時間は減る
 
-            attackHitTimer -= Time.deltaTime;
+            if (playerController.IsDashing()) return;
 
             // プレイヤーのHitAreaを取得
             var hitbox = GetBoundingBoxWorldVertices(hitboxSlotName, hitboxName);
