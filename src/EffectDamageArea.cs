@@ -51,7 +51,7 @@ public class EffectDamageArea : MonoBehaviour
         var stats = other.GetComponent<EnemyStats>();
         if (stats != null)
         {
-            Vector2 normal = (Vector2)(other.transform.position - transform.position);
+            Vector2 normal = other.transform.position - transform.position;
             stats.TakeDamage(damage, normal);
         }
 

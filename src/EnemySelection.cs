@@ -140,7 +140,7 @@ public class EnemySelection : MonoBehaviour
 
             Rigidbody2D rb = playerController.GetComponent<Rigidbody2D>();
             if (rb != null) rb.velocity = Vector2.zero;
-        };
+        }
     }
 
     private bool IsPointerOverUIObject(RectTransform targetRect)

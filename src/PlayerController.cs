@@ -431,9 +431,6 @@ public class PlayerController : MonoBehaviour
         rb.bodyType = RigidbodyType2D.Dynamic;
         rb.gravityScale = 1f;
 
-        Vector3 posOffset = transform.position;
-        posOffset.y -= 3.0f;
-
         // ★ 倒れるアニメ再生
         SetAnimation("LOSE", true);
 

@@ -66,7 +66,7 @@ public class SpineHitboxChecker : MonoBehaviour
 
                     var stats = enemy.GetComponent<EnemyStats>();
                     if (stats != null)
-                        stats.TakeDamage(damage, (Vector2)(enemy.transform.position - transform.position));
+                        stats.TakeDamage(damage, enemy.transform.position - transform.position);
                 }
             }
         }
