@@ -101,7 +101,6 @@ public class CharacterEffectPlayer : MonoBehaviour
         if (entry.delay > 0f)
             yield return new WaitForSeconds(entry.delay);
 
-        // ---------- ここから仮修正 ----------
         float facing = Mathf.Sign(actorRoot.localScale.x); // 1 or –1
 
         // 1) 最終座標
@@ -128,7 +127,6 @@ public class CharacterEffectPlayer : MonoBehaviour
             obj.transform.SetParent(actorRoot, true);
 
         entry.lastSpawned = obj;
-        // ---------- 仮修正ここまで ----------
 
         // ---------- ヒットボックス処理 ----------
         EffectDamageArea area = obj.GetComponent<EffectDamageArea>();
