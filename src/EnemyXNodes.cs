@@ -86,12 +86,13 @@ public class MonoStateNode : EnemyStateNode
     // ---------------------------------------------------------------------
     // Weighted 抽選 & 実行
     // ---------------------------------------------------------------------
-    void SelectAndRun(EnemyAI enemy)
+    void SelectAndRun(EnemyAI enemy, System.Type excludeType = null)
     {
-        /* ① 距離制限を満たし、weight > 0 の Behaviour を抽出 */
+        /* ① 距離制限を満たし、weight > 0 の Behaviour を抽出（excludeType は除外） */
         var pool = new List<WeightedBehaviour>();
         foreach (var wb in behaviours)
-            if (wb.weight > 0f && wb.IsInRange(enemy)) pool.Add(wb);
+            if (wb.weight > 0f && wb.IsInRange(enemy) &&
+                (excludeType == null || wb.behaviourTypeName != excludeType.FullName)) pool.Add(wb);
 
         if (pool.Count == 0) { Continue(enemy); return; }
 
@@ -139,27 +140,7 @@ public class MonoStateNode : EnemyStateNode
         // ① 通常遷移を抑止
         _active?.OnStateExit(enemy, this);
 
-        // ② 除外しつつ抽選
-        var pool = new List<WeightedBehaviour>();
-        float total = 0f;
-        foreach (var wb in behaviours)
-        {
-            if (wb.behaviourTypeName == excludeType.FullName)   continue;
-            if (!wb.IsInRange(enemy))                           continue;
-            if (wb.weight <= 0f)                                continue;
-
-            pool.Add(wb);
-            total += wb.weight;
-        }
-
-        float pick = Random.value * total;
-        foreach (var wb in pool)
-        {
-            pick -= wb.weight;
-            if (pick <= 0f) { RunBehaviour(enemy, wb); return; }   // 採用実行
-        }
-
-        // ③ 該当なし → ノード完了 & 遷移
-        Continue(enemy);
+        // ② 除外しつつ重み抽選（該当なし → ノード完了 & 遷移）
+        SelectAndRun(enemy, excludeType);
     }
 }
