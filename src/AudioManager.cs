@@ -126,7 +126,6 @@ public class AudioManager : MonoBehaviour
         if (from != to)
             from.Stop(); // フェードアウトした旧 BGM を停止
         from.volume = to.volume;
-        currentBGMIndex = bgmSources.IndexOf(to); // ★ currentBGMIndex を更新
     }
 
     private IEnumerator FadeOutAndStop(AudioSource source, float duration)
