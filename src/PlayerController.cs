@@ -142,6 +142,7 @@ public class PlayerController : MonoBehaviour
         if (Input.GetKeyDown(KeyCode.Space) && !isJumping && !isDashing && !isRecovering)
         {
             isJumping = true;
+            isAttacking = false;    // ジャンプで切られた攻撃はここで終わる
 
             // 現在の Y 速度をリセットしてから力を加える（ジャンプ力を一定にする）
             rb.velocity = new Vector2(
@@ -363,6 +364,7 @@ public class PlayerController : MonoBehaviour
         }
         Debug.Log("[PlayerController] DAMAGEアニメ再生");
         isDamaged = true;
+        isAttacking = false;    // DAMAGEで切られた攻撃はここで終わる
         SetAnimation("DAMAGE", false);
 
         var damageAnim = skeletonAnimation.Skeleton.Data.FindAnimation("DAMAGE");

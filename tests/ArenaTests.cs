@@ -83,6 +83,26 @@ public class ArenaTests
     }
 
     [Fact]
+    public void AnAttackCutOffByAJumpOrByDamageLetsTheNextReturnAttackAgain()
+    {
+        using var game = new Game("02_Arena");
+        Face(game, 10f, ai: false);
+        var player = Game.Find<PlayerController>("Player");
+        game.Do("key Return");
+        game.Do("key Space");
+        Assert.Equal("JUMP", Track(player));
+        game.Wait(1.2f);
+        game.Do("key Return");
+        Assert.Equal("ATTACK", Track(player));
+
+        player.GetComponent<PlayerStats>().TakeDamage(10f);
+        Assert.Equal("DAMAGE", Track(player));
+        game.Wait(1f);
+        game.Do("key Return");
+        Assert.Equal("ATTACK", Track(player));
+    }
+
+    [Fact]
     public void TheSavedSkillDashesWithADashAttackAndRecoveryHealsUpToMax()
     {
         using var game = new Game();
