@@ -76,23 +76,11 @@ public class EnemyAttackHitboxChecker : MonoBehaviour
         if (triggerActive)
         {
             Debug.Log($"◎ players.Length = {players.Length}");
-            foreach (var hitbox in weaponHitboxes)
+            var hit = FindHitPlayer(weaponHitboxes, players);
+            if (hit != null)
             {
-                var attackerPoly = GetBoundingBoxWorldVertices(hitbox.slotName, hitbox.boxName);
-                if (attackerPoly == null) continue;
-                foreach (var col in players)
-                {
-                    var targetAnim = col.GetComponentInChildren<SkeletonAnimation>();
-                    if (targetAnim == null) continue;
-                    if (IsHit(attackerPoly, targetAnim, "DamageArea_Head", "DamageArea_Head") ||
-                        IsHit(attackerPoly, targetAnim, "DamageArea_Body", "DamageArea_Body"))
-                    {
-                        col.GetComponentInParent<PlayerStats>()?.TakeDamage(damage);
-                        triggerActive = false;
-                        break;
-                    }
-                }
-                if (!triggerActive) break;
+                hit.GetComponentInParent<PlayerStats>()?.TakeDamage(damage);
+                triggerActive = false;
             }
         }
 
@@ -102,23 +90,11 @@ public class EnemyAttackHitboxChecker : MonoBehaviour
             contactDamageTimer -= Time.deltaTime;
             if (contactDamageTimer <= 0f)
             {
-                foreach (var hitbox in weaponHitboxes)
+                var hit = FindHitPlayer(weaponHitboxes, players);
+                if (hit != null)
                 {
-                    var attackerPoly = GetBoundingBoxWorldVertices(hitbox.slotName, hitbox.boxName);
-                    if (attackerPoly == null) continue;
-                    foreach (var col in players)
-                    {
-                        var targetAnim = col.GetComponentInChildren<SkeletonAnimation>();
-                        if (targetAnim == null) continue;
-                        if (IsHit(attackerPoly, targetAnim, "DamageArea_Head", "DamageArea_Head") ||
-                            IsHit(attackerPoly, targetAnim, "DamageArea_Body", "DamageArea_Body"))
-                        {
-                            col.GetComponentInParent<PlayerStats>()?.TakeDamage(contactDamage);
-                            contactDamageTimer = contactDamageInterval;
-                            break;
-                        }
-                    }
-                    if (contactDamageTimer > 0f) break; // 1 回の判定で与えるのは 1 度だけ
+                    hit.GetComponentInParent<PlayerStats>()?.TakeDamage(contactDamage);
+                    contactDamageTimer = contactDamageInterval;
                 }
             }
         }
@@ -129,26 +105,35 @@ public class EnemyAttackHitboxChecker : MonoBehaviour
             bodyContactTimer -= Time.deltaTime;
             if (bodyContactTimer <= 0f)
             {
-                foreach (var bodyHB in bodyHitboxes)
+                var hit = FindHitPlayer(bodyHitboxes, players);
+                if (hit != null)
                 {
-                    var attackerPoly = GetBoundingBoxWorldVertices(bodyHB.slotName, bodyHB.boxName);
-                    if (attackerPoly == null) continue;
-                    foreach (var col in players)
-                    {
-                        var targetAnim = col.GetComponentInChildren<SkeletonAnimation>();
-                        if (targetAnim == null) continue;
-                        if (IsHit(attackerPoly, targetAnim, "DamageArea_Head", "DamageArea_Head") ||
-                            IsHit(attackerPoly, targetAnim, "DamageArea_Body", "DamageArea_Body"))
-                        {
-                            col.GetComponentInParent<PlayerStats>()?.TakeDamage(bodyContactDamage);
-                            bodyContactTimer = bodyContactInterval;
-                            break;
-                        }
-                    }
-                    if (bodyContactTimer > 0f) break; // 1 回の判定で与えるのは 1 度だけ
+                    hit.GetComponentInParent<PlayerStats>()?.TakeDamage(bodyContactDamage);
+                    bodyContactTimer = bodyContactInterval;
                 }
             }
         }
+    }
+
+    /// <summary>
+    /// hitboxes のどれかがプレイヤーの DamageArea (Head / Body) に重なっていれば、最初のそのプレイヤーを返す (無ければ null)
+    /// </summary>
+    private Collider2D FindHitPlayer(List<HitboxInfo> hitboxes, Collider2D[] players)
+    {
+        foreach (var hitbox in hitboxes)
+        {
+            var attackerPoly = GetBoundingBoxWorldVertices(hitbox.slotName, hitbox.boxName);
+            if (attackerPoly == null) continue;
+            foreach (var col in players)
+            {
+                var targetAnim = col.GetComponentInChildren<SkeletonAnimation>();
+                if (targetAnim == null) continue;
+                if (IsHit(attackerPoly, targetAnim, "DamageArea_Head", "DamageArea_Head") ||
+                    IsHit(attackerPoly, targetAnim, "DamageArea_Body", "DamageArea_Body"))
+                    return col;
+            }
+        }
+        return null;
     }
 
     /// <summary>
